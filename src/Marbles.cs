@@ -241,11 +241,12 @@ namespace Marbles
             {
                 if (x == b.sx && y == b.sy)
                 { 
-                    g.DrawRectangle(new Pen(Color.White), x * Block, y * Block, Block - 1, Block - 1);
-                    g.DrawRectangle(new Pen(Color.Gold), x * Block + 1, y * Block + 1, Block - 3, Block - 3);
-                    g.DrawRectangle(new Pen(Color.White), x * Block + 2, y * Block + 2, Block - 5, Block - 5);
+                    g.DrawRectangle(Pens.White, x * Block, y * Block, Block - 1, Block - 1);
+                    g.DrawRectangle(Pens.Gold, x * Block + 1, y * Block + 1, Block - 3, Block - 3);
+                    g.DrawRectangle(Pens.White, x * Block + 2, y * Block + 2, Block - 5, Block - 5);
                 }
             }
+            g.Dispose();
             // Temp holds the code just entered, so a gap (0) or hazard (6) ends the try and
             // reloads the level.
             if (b.Temp == 0 || b.Temp == 6)
@@ -339,7 +340,15 @@ namespace Marbles
             if (b.Temp > 11 && b.Temp < 17)
             {
                 // Arrow tiles push one cell per tick whatever the target: 12 up, 13 right, 14
-                // down, 15 left. Unlike a normal roll, they can push the marble into a gap.
+                // down, 15 left. Unlike a normal roll, they can push the marble into a gap, or
+                // off the board, which loses the try like a gap.
+                if ((b.Temp == 12 && b.Y == 0) || (b.Temp == 13 && b.X == b.Width - 1) || (b.Temp == 14 && b.Y == b.Height - 1) || (b.Temp == 15 && b.X == 0))
+                {
+                    b.RemoveFrom(b.X, b.Y);
+                    b.Temp = 0;
+                    Draw(b.X, b.Y);
+                    return;
+                }
                 switch (b.Temp)
                 {
                     case 12: 

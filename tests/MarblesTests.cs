@@ -157,17 +157,21 @@ namespace Marbles.Tests
         }
 
         [Fact]
-        public void HazardOrArrowIntoAGapLosesTheTry()
+        public void HazardOrArrowIntoAGapOrOffTheBoardLosesTheTry()
         {
             WriteLevel(1, 3, 2,
-                6, 8, 14,
+                6, 8, 15,
                 0, 0, 0);
             Start();
             Send(0, 0, () => boxes.Count == 1);
-            Assert.Equal(new int[,] { { 6, 0 }, { 8, 0 }, { 14, 0 } }, game.b.Data);
+            Assert.Equal(new int[,] { { 6, 0 }, { 8, 0 }, { 15, 0 } }, game.b.Data);
             Assert.Equal("1,0 2,0 1,0", Send(2, 0, () => boxes.Count == 2));
-            Assert.Equal(new string[] { "Game Over", "Game Over" }, boxes);
-            Assert.Equal(new int[,] { { 6, 0 }, { 8, 0 }, { 14, 0 } }, game.b.Data);
+            Assert.Equal(new int[,] { { 6, 0 }, { 8, 0 }, { 15, 0 } }, game.b.Data);
+            game.ClickCell(0, 0);
+            game.ClickCell(2, 0);
+            Send(0, 0, () => boxes.Count == 3);
+            Assert.Equal(new string[] { "Game Over", "Game Over", "Game Over" }, boxes);
+            Assert.Equal(new int[,] { { 6, 0 }, { 8, 0 }, { 15, 0 } }, game.b.Data);
         }
 
         [Fact]
