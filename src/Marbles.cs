@@ -18,7 +18,7 @@ namespace Marbles
         /// Code of the tile under the marble. GoInto saves it, and RemoveFrom, Draw and the timer
         /// read it. The value 1 stands for a plain tile that leaves a gap behind.
         /// </summary>
-        public int Temp = 1;
+        public int TileUnder = 1;
 
         public Board()
         {
@@ -29,7 +29,7 @@ namespace Marbles
         /// </summary>
         public void RemoveFrom(int x, int y)
         {
-            switch (Temp)
+            switch (TileUnder)
             {
                 case 2:
                         Data[x, y] = 1;
@@ -41,14 +41,14 @@ namespace Marbles
 
         }
         /// <summary>
-        /// Keeps the entered cell's old code in Temp and marks the marble there, using 9, 10 or 11
-        /// when the cell was tile 2, a gap or the exit.
+        /// Keeps the entered cell's old code in TileUnder and marks the marble there, using 9, 10
+        /// or 11 when the cell was tile 2, a gap or the exit.
         /// </summary>
         public void GoInto(int x,int y)
         { 
-            Temp = Data[x, y];
+            TileUnder = Data[x, y];
             Data[x, y] = 8;
-            switch (Temp)
+            switch (TileUnder)
             {
                 case 2:
                     {
@@ -83,7 +83,7 @@ namespace Marbles
         {
             // Reset before reading so a leftover gap, hazard, exit or pad code from the last level
             // does not trigger Draw or the timer.
-            Temp = 1;
+            TileUnder = 1;
             try
             {
                 Selected = false;
@@ -247,16 +247,16 @@ namespace Marbles
                 }
             }
             g.Dispose();
-            // Temp holds the code just entered, so a gap (0) or hazard (6) ends the try and
+            // TileUnder holds the code just entered, so a gap (0) or hazard (6) ends the try and
             // reloads the level.
-            if (b.Temp == 0 || b.Temp == 6)
+            if (b.TileUnder == 0 || b.TileUnder == 6)
             {
                 timer1.Enabled = false;
                 MessageBox.Show("Try Again", "Game Over");
                 b.Load(Path + Level + ".txt");
                 Invalidate();
             }
-            if (b.Temp == 7)
+            if (b.TileUnder == 7)
             {
                 timer1.Enabled = false;
                 bool check = false;
@@ -337,19 +337,19 @@ namespace Marbles
 
         private void timer1_Tick(object sender, System.EventArgs e)
         {
-            if (b.Temp > 11 && b.Temp < 17)
+            if (b.TileUnder > 11 && b.TileUnder < 17)
             {
                 // Arrow tiles push one cell per tick whatever the target: 12 up, 13 right, 14
                 // down, 15 left. Unlike a normal roll, they can push the marble into a gap, or
                 // off the board, which loses the try like a gap.
-                if ((b.Temp == 12 && b.Y == 0) || (b.Temp == 13 && b.X == b.Width - 1) || (b.Temp == 14 && b.Y == b.Height - 1) || (b.Temp == 15 && b.X == 0))
+                if ((b.TileUnder == 12 && b.Y == 0) || (b.TileUnder == 13 && b.X == b.Width - 1) || (b.TileUnder == 14 && b.Y == b.Height - 1) || (b.TileUnder == 15 && b.X == 0))
                 {
                     b.RemoveFrom(b.X, b.Y);
-                    b.Temp = 0;
+                    b.TileUnder = 0;
                     Draw(b.X, b.Y);
                     return;
                 }
-                switch (b.Temp)
+                switch (b.TileUnder)
                 {
                     case 12: 
                         {
@@ -394,7 +394,7 @@ namespace Marbles
                     case 16:
                         {
                             // Jumps to another 16 found in a row-by-row scan, and the pad left
-                            // behind becomes 0. Setting Temp to 1 stops the landing pad from
+                            // behind becomes 0. Setting TileUnder to 1 stops the landing pad from
                             // firing back. With several other pads, the scan jumps again at each
                             // later one and ends on the last. With no other pad, the marble stays
                             // put and the scan repeats every tick.
@@ -414,7 +414,7 @@ namespace Marbles
                                             b.YTarget = b.Y;
                                             b.GoInto(b.X, b.Y);
                                             Draw(b.X, b.Y);
-                                            b.Temp=1;
+                                            b.TileUnder=1;
                                         }
                                     }
                                 }
