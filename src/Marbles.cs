@@ -196,7 +196,7 @@ namespace Marbles
             this.Blocks.Images.Add(((System.Drawing.Image)(resources.GetObject("resource14"))));
             this.Blocks.Images.Add(((System.Drawing.Image)(resources.GetObject("resource15"))));
             this.Blocks.Images.Add(((System.Drawing.Image)(resources.GetObject("resource16"))));
-            this.Blocks.ImageSize = new System.Drawing.Size(30, 30);
+            this.Blocks.ImageSize = new System.Drawing.Size(Block, Block);
             this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
             this.menuItem4.Text = "Next Level";
             this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
@@ -226,10 +226,9 @@ namespace Marbles
             {
                 for (int w = 0; w < b.Width; w++)
                 {
-                    // The image index is the tile code, and gaps show the black background. This
-                    // uses 30 where Draw uses Block, and both must match Blocks.ImageSize.
+                    // The image index is the tile code, and gaps show the black background.
                     if (b.Data[w, h] > 0)
-                        e.Graphics.DrawImage(this.Blocks.Images[b.Data[w, h]], w * 30, h * 30);
+                        e.Graphics.DrawImage(this.Blocks.Images[b.Data[w, h]], w * Block, h * Block);
                 }
             }
         }
