@@ -258,17 +258,17 @@ namespace Marbles
             if (b.TileUnder == 7)
             {
                 timer1.Enabled = false;
-                bool check = false;
+                bool jewelLeft = false;
                 for (int h = 0; h < b.Height; h++)
                 {
                     for (int w = 0; w < b.Width; w++)
                     {
                         // Codes 3 to 5 are jewels not yet collected.
                         if (b.Data[w, h] > 2 && b.Data[w, h] < 6)
-                            check = true;
+                            jewelLeft = true;
                     }
                 }
-                if (!check)
+                if (!jewelLeft)
                 {
                     MessageBox.Show("Prepare to the Next Level..", "Well Done");
                     Level++;
@@ -306,7 +306,7 @@ namespace Marbles
                 else
                 {
                     b.Selected = false;
-                    if ((b.CanSwitch(b.Data[x, y])))
+                    if (b.CanSwitch(b.Data[x, y]))
                     {
                         if (b.CanSwitch(b.Data[b.sx, b.sy]))
                         {
